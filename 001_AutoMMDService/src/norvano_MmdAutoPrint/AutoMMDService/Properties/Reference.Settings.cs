@@ -1,0 +1,28 @@
+namespace AutoPrintMMDService.Properties {
+    
+    
+    [global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
+    [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.VisualStudio.Editors.SettingsDesigner.SettingsSingleFileGenerator" +
+        "", "10.0.0.0")]
+    internal sealed class Settings : global::System.Configuration.ApplicationSettingsBase {
+        
+        private static Settings defaultInstance = ((Settings)(global::System.Configuration.ApplicationSettingsBase.Synchronized(new Settings())));
+        
+        public static Settings Default {
+            get {
+                return defaultInstance;
+            }
+        }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.SpecialSettingAttribute(global::System.Configuration.SpecialSetting.WebServiceUrl)]
+        [global::System.Configuration.DefaultSettingValueAttribute("http://reportserver.example/reimsweb/Infrastructure/InfrastructureServices/DwGenerateRepor" +
+            "tService.asmx")]
+        public string AutoPrintMMDService_ramcobl352_DwGenerateReportService {
+            get {
+                return ((string)(this["AutoPrintMMDService_ramcobl352_DwGenerateReportService"]));
+            }
+        }
+    }
+}

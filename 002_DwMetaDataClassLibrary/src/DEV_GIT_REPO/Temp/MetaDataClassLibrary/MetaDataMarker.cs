@@ -1,0 +1,9 @@
+namespace MetaDataClassLibrary
+{
+    public class MetaDataMarker
+    {
+        public MetaDataMarker()
+        {
+        }
+    }
+}
