@@ -1,0 +1,56 @@
+using System;
+using System.Data;
+using System.Data.SqlClient;
+using System.IO;
+using SqlServerStub;
+
+namespace AutoPrint.Tests
+{
+    // Starts the stand-ins in stubs/ for a test and reads back what the code under test left.
+    static class Stands
+    {
+        public static string Root
+        {
+            get
+            {
+                string dir = AppDomain.CurrentDomain.BaseDirectory;
+                while (!File.Exists(Path.Combine(dir, "MMDAutoPrint.slnx"))) dir = Path.GetDirectoryName(dir.TrimEnd('/'));
+                return dir;
+            }
+        }
+
+        public static string Bin { get { return AppDomain.CurrentDomain.BaseDirectory; } }
+
+        // SQL Server stand-in on a free port with the given schema files (paths from the repository root).
+        public static Server StartSql(params string[] scripts)
+        {
+            Server server = new Server(Array.ConvertAll(scripts, s => Path.Combine(Root, s)));
+            server.Start(0);
+            return server;
+        }
+
+        public static string ConnectionString(Server server)
+        {
+            return "Data Source=127.0.0.1," + server.Port + ";Initial Catalog=MMD;User ID=sa;Password=x";
+        }
+
+        public static DataTable Query(Server server, string sql)
+        {
+            using (SqlConnection con = new SqlConnection(ConnectionString(server)))
+            {
+                DataSet ds = new DataSet();
+                new SqlDataAdapter(sql, con).Fill(ds);
+                return ds.Tables.Count > 0 ? ds.Tables[0] : null;
+            }
+        }
+
+        public static int FreePort()
+        {
+            System.Net.Sockets.TcpListener l = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            l.Start();
+            int port = ((System.Net.IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            return port;
+        }
+    }
+}
