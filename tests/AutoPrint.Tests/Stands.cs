@@ -2,7 +2,10 @@ using System;
 using System.Data;
 using System.Data.SqlClient;
 using System.IO;
+using ReportGeneration.ER;
 using SqlServerStub;
+
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
 namespace AutoPrint.Tests
 {
@@ -42,6 +45,19 @@ namespace AutoPrint.Tests
                 new SqlDataAdapter(sql, con).Fill(ds);
                 return ds.Tables.Count > 0 ? ds.Tables[0] : null;
             }
+        }
+
+        // RDWDesktopSettings.xml beside the library, pointing at the stand-ins; returns the report folder.
+        public static string WriteRdwSettings(int dbPort, int xlsPort, int pdfPort)
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "rdw" + Guid.NewGuid().ToString("N")) + "/";
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(Path.GetDirectoryName(typeof(DwErReportBO).Assembly.Location), "RDWDesktopSettings.xml"),
+                "<RDW_DESKTOP_SETTINGS><REPORT_PATH>" + folder + "</REPORT_PATH><LOG_PATH>" + folder + "</LOG_PATH><LOG_FILE_SIZE>100000</LOG_FILE_SIZE>" +
+                "<XLS_PORT>" + xlsPort + "</XLS_PORT><PDF_PORT>" + pdfPort + "</PDF_PORT><EXE_PATH>" + folder + "</EXE_PATH><SQL_EXPRESS>N</SQL_EXPRESS>" +
+                "<DBPROVIDER>SQLOLEDB</DBPROVIDER><DBSERVER>127.0.0.1," + dbPort + "</DBSERVER><DBDATABASE>DWDB</DBDATABASE><DBUSERID>sa</DBUSERID>" +
+                "<DBPASSWORD>" + com.norvano.dw.Application.BusinessObjects.Util.DwEncryptUtilBO.encrypt("x") + "</DBPASSWORD></RDW_DESKTOP_SETTINGS>");
+            return folder;
         }
 
         public static int FreePort()

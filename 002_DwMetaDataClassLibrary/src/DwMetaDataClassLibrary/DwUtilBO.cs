@@ -49,7 +49,9 @@ namespace com.norvano.dw.Application.BusinessObjects.Util
         {
             try
             {
-                ConfigurationSettings.AppSettings.Set(a_strKey, a_strValue);
+                Configuration objConfig = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
+                objConfig.AppSettings.Settings[a_strKey].Value = a_strValue;
+                saveAppSettings(objConfig, ConfigurationSaveMode.Modified);
             }
             catch (System.Exception excep)
             {
@@ -60,7 +62,9 @@ namespace com.norvano.dw.Application.BusinessObjects.Util
         {
             try
             {
-                ConfigurationSettings.AppSettings.Add(a_strKey, a_strValue);
+                Configuration objConfig = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
+                objConfig.AppSettings.Settings.Add(a_strKey, a_strValue);
+                saveAppSettings(objConfig, ConfigurationSaveMode.Modified);
             }
             catch (System.Exception excep)
             {
@@ -71,12 +75,27 @@ namespace com.norvano.dw.Application.BusinessObjects.Util
         {
             try
             {
-                ConfigurationSettings.AppSettings.Remove(a_strKey);
+                Configuration objConfig = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
+                objConfig.AppSettings.Settings.Remove(a_strKey);
+                saveAppSettings(objConfig, ConfigurationSaveMode.Full);
             }
             catch (System.Exception excep)
             {
                 throw excep;
             }
+        }
+        /// <summary>
+        /// Saves the program's .config and has its appSettings read anew.
+        /// Mono's RefreshSection keeps its cached configuration (and sees a removal only in a full save): it is dropped here.
+        /// </summary>
+        private static void saveAppSettings(Configuration a_objConfig, ConfigurationSaveMode a_saveMode)
+        {
+            a_objConfig.Save(a_saveMode);
+            ConfigurationManager.RefreshSection("appSettings");
+            System.Reflection.FieldInfo objField = typeof(ConfigurationManager).GetField("configSystem", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+            object objConfigSystem = objField != null ? objField.GetValue(null) : null;
+            objField = objConfigSystem != null ? objConfigSystem.GetType().GetField("cfg", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance) : null;
+            if (objField != null) objField.SetValue(objConfigSystem, null);
         }
 		/// <summary>
 		/// This function will save the file unless it already exists

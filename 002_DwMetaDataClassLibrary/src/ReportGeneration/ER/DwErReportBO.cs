@@ -77,7 +77,7 @@ namespace ReportGeneration.ER
             try
             {
                 strProductPath = System.Reflection.Assembly.GetExecutingAssembly().Location.ToString();
-                int intIndex = strProductPath.LastIndexOf("\\");
+                int intIndex = strProductPath.LastIndexOf(Path.DirectorySeparatorChar);
                 strProductPath = strProductPath.Substring(0, intIndex);
                 strProductPath = strProductPath + "\\RDWDesktopSettings.xml";
                 docAppSettingsXml = new XmlDataDocument();
@@ -1582,7 +1582,7 @@ namespace ReportGeneration.ER
 
                 // Set the validation settings.
                 reader = new XmlValidatingReader(a_strInputXML, XmlNodeType.Document, null);
-                reader.XmlResolver = null;
+                reader.XmlResolver = new System.Xml.Resolvers.XmlPreloadedResolver(System.Xml.Resolvers.XmlKnownDtds.None);
                 reader.Schemas.Add(schemaCollection);
                 reader.ValidationType = ValidationType.Schema;
 
