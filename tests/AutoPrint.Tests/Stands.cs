@@ -22,7 +22,7 @@ namespace AutoPrint.Tests
             }
         }
 
-        public static string Bin { get { return AppDomain.CurrentDomain.BaseDirectory; } }
+        public static string Bin { get { return AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/') + "/"; } }
 
         // SQL Server stand-in on a free port with the given schema files (paths from the repository root).
         public static Server StartSql(params string[] scripts)
@@ -50,14 +50,34 @@ namespace AutoPrint.Tests
         // RDWDesktopSettings.xml beside the library, pointing at the stand-ins; returns the report folder.
         public static string WriteRdwSettings(int dbPort, int xlsPort, int pdfPort)
         {
-            string folder = Path.Combine(Path.GetTempPath(), "rdw" + Guid.NewGuid().ToString("N")) + "/";
+            string folder = Path.Combine(Path.GetTempPath(), "rdw" + Guid.NewGuid().ToString("N"), "ReportFiles") + "/";
             Directory.CreateDirectory(folder);
             File.WriteAllText(Path.Combine(Path.GetDirectoryName(typeof(DwErReportBO).Assembly.Location), "RDWDesktopSettings.xml"),
                 "<RDW_DESKTOP_SETTINGS><REPORT_PATH>" + folder + "</REPORT_PATH><LOG_PATH>" + folder + "</LOG_PATH><LOG_FILE_SIZE>100000</LOG_FILE_SIZE>" +
-                "<XLS_PORT>" + xlsPort + "</XLS_PORT><PDF_PORT>" + pdfPort + "</PDF_PORT><EXE_PATH>" + folder + "</EXE_PATH><SQL_EXPRESS>N</SQL_EXPRESS>" +
+                "<XLS_PORT>" + xlsPort + "</XLS_PORT><PDF_PORT>" + pdfPort + "</PDF_PORT><EXE_PATH>" + Bin + "</EXE_PATH><SQL_EXPRESS>N</SQL_EXPRESS>" +
                 "<DBPROVIDER>SQLOLEDB</DBPROVIDER><DBSERVER>127.0.0.1," + dbPort + "</DBSERVER><DBDATABASE>DWDB</DBDATABASE><DBUSERID>sa</DBUSERID>" +
                 "<DBPASSWORD>" + com.norvano.dw.Application.BusinessObjects.Util.DwEncryptUtilBO.encrypt("x") + "</DBPASSWORD></RDW_DESKTOP_SETTINGS>");
             return folder;
+        }
+
+        // The text of a PDF, as poppler's pdftotext reads it.
+        public static string PdfText(string path)
+        {
+            return Run("pdftotext", "\"" + path + "\" -");
+        }
+
+        // Runs a program to its end and returns what it printed.
+        public static string Run(string program, string arguments)
+        {
+            System.Diagnostics.ProcessStartInfo psi = new System.Diagnostics.ProcessStartInfo(program, arguments);
+            psi.UseShellExecute = false;
+            psi.RedirectStandardOutput = true;
+            using (System.Diagnostics.Process p = System.Diagnostics.Process.Start(psi))
+            {
+                string text = p.StandardOutput.ReadToEnd();
+                p.WaitForExit();
+                return text;
+            }
         }
 
         public static int FreePort()
