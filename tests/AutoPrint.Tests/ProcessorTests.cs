@@ -32,9 +32,11 @@ namespace AutoPrint.Tests
         }
 
         [Fact]
-        public void UnreachableDatabaseReturnsFalse()
+        public void UnreachableDatabaseReturnsFalseAndWritesEventLog()
         {
+            int entries = Stands.EventLogEntries(":Processor Main");
             Assert.False(Process(Stands.FreePort(), 0));
+            Assert.Equal(entries + 1, Stands.EventLogEntries(":Processor Main"));
         }
     }
 }

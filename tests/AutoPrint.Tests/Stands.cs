@@ -48,11 +48,11 @@ namespace AutoPrint.Tests
         }
 
         // RDWDesktopSettings.xml beside the library, pointing at the stand-ins; returns the report folder.
-        public static string WriteRdwSettings(int dbPort, int xlsPort, int pdfPort)
+        public static string WriteRdwSettings(int dbPort, int xlsPort, int pdfPort, string besideDll = null)
         {
             string folder = Path.Combine(Path.GetTempPath(), "rdw" + Guid.NewGuid().ToString("N"), "ReportFiles") + "/";
             Directory.CreateDirectory(folder);
-            File.WriteAllText(Path.Combine(Path.GetDirectoryName(typeof(DwErReportBO).Assembly.Location), "RDWDesktopSettings.xml"),
+            File.WriteAllText(Path.Combine(besideDll ?? Path.GetDirectoryName(typeof(DwErReportBO).Assembly.Location), "RDWDesktopSettings.xml"),
                 "<RDW_DESKTOP_SETTINGS><REPORT_PATH>" + folder + "</REPORT_PATH><LOG_PATH>" + folder + "</LOG_PATH><LOG_FILE_SIZE>100000</LOG_FILE_SIZE>" +
                 "<XLS_PORT>" + xlsPort + "</XLS_PORT><PDF_PORT>" + pdfPort + "</PDF_PORT><EXE_PATH>" + Bin + "</EXE_PATH><SQL_EXPRESS>N</SQL_EXPRESS>" +
                 "<DBPROVIDER>SQLOLEDB</DBPROVIDER><DBSERVER>127.0.0.1," + dbPort + "</DBSERVER><DBDATABASE>DWDB</DBDATABASE><DBUSERID>sa</DBUSERID>" +
@@ -78,6 +78,14 @@ namespace AutoPrint.Tests
                 p.WaitForExit();
                 return text;
             }
+        }
+
+        // EventLog entries of this test run that contain the text (MONO_EVENTLOG_TYPE in test.runsettings).
+        public static int EventLogEntries(string text)
+        {
+            string dir = Environment.GetEnvironmentVariable("MONO_EVENTLOG_TYPE").Substring("local:".Length);
+            if (!Directory.Exists(dir)) return 0;
+            return Array.FindAll(Directory.GetFiles(dir, "*.log", SearchOption.AllDirectories), f => File.ReadAllText(f).Contains(text)).Length;
         }
 
         public static int FreePort()

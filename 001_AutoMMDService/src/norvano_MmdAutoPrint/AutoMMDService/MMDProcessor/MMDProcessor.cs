@@ -246,7 +246,7 @@ namespace MMDProcessor
                             {
                                 str_customer = "";
                             }
-                            this.dw_str = @"<ReportDataInput SchemaVersion='1.0.0.0'><ReportContext><USER_ID>" + str_user + @"</USER_ID><ROLE_NAME>1</ROLE_NAME><REPORT_NAME>" + strrptname + @"</REPORT_NAME><LANG_ID>1</LANG_ID><REPORT_TYPE>PDF</REPORT_TYPE><OU_ID>" + strdocou + @"</OU_ID><SEGMENT_CODE>" + str_customer + @"</SEGMENT_CODE><HOST_NAME>" + str_hostname + @"</HOST_NAME></ReportContext><ReportInformation ReportName='" + strrptname + @"'><ReportCustomization><Customization CustomizationType='ReportParameter' CustomName='reportlogo' CustomValue='D:\Program Files\VirtualWorks\iis\ExtUi\AutoMMD\reportlogo.bmp'/></ReportCustomization><ReportDataSource><RDBMSDataSource><StoredProcedure ProcedureName='command'><SPParameter ParamName='guid' ParamValue='" + strmmduniquekey + @"'/><SPParameter ParamName='documentno_in' ParamValue='" + strdocno + @"'/><SPParameter ParamName='doctype_in' ParamValue='" + strdoctype + @"'/><SPParameter ParamName='opt1_in' ParamValue='" + stropt1 + @"'/><SPParameter ParamName='opt2_in' ParamValue='" + stropt2 + @"'/><SPParameter ParamName='reportlogo' ParamValue='" + str_reportlogo + @"'/><SPParameter ParamName='ctxt_ouinstance_in' ParamValue='" + strdocou + @"'/></StoredProcedure></RDBMSDataSource></ReportDataSource></ReportInformation></ReportDataInput>";
+                            this.dw_str = @"<ReportDataInput SchemaVersion='1.0.0.0'><ReportContext><USER_ID>" + str_user + @"</USER_ID><ROLE_ID>1</ROLE_ID><REPORT_NAME>" + strrptname + @"</REPORT_NAME><LANG_ID>1</LANG_ID><REPORT_TYPE>PDF</REPORT_TYPE><OU_ID>" + strdocou + @"</OU_ID><SEGMENT_CODE>" + str_customer + @"</SEGMENT_CODE><HOST_NAME>" + str_hostname + @"</HOST_NAME></ReportContext><ReportInformation ReportName='" + strrptname + @"'><ReportCustomization><Customization CustomizationType='ReportParameter' CustomName='reportlogo' CustomValue='D:\Program Files\VirtualWorks\iis\ExtUi\AutoMMD\reportlogo.bmp'/></ReportCustomization><ReportDataSource><RDBMSDataSource><StoredProcedure ProcedureName='command'><SPParameter ParamName='guid' ParamValue='" + strmmduniquekey + @"'/><SPParameter ParamName='documentno_in' ParamValue='" + strdocno + @"'/><SPParameter ParamName='doctype_in' ParamValue='" + strdoctype + @"'/><SPParameter ParamName='opt1_in' ParamValue='" + stropt1 + @"'/><SPParameter ParamName='opt2_in' ParamValue='" + stropt2 + @"'/><SPParameter ParamName='reportlogo' ParamValue='" + str_reportlogo + @"'/><SPParameter ParamName='ctxt_ouinstance_in' ParamValue='" + strdocou + @"'/></StoredProcedure></RDBMSDataSource></ReportDataSource></ReportInformation></ReportDataInput>";
                             this.k++;
                             this.CreateLog(dw_str, ErrFunction);
                             if (this.cms_flag == 1)
@@ -298,7 +298,7 @@ namespace MMDProcessor
                                 }
                                 if (this.cms_flag == 2)
                                 {
-                                    pdfpath = cmslink;
+                                    pdfpath = cmslink.Replace("\\<OUTPUTXML><ROW><REPORTPATH>", "");
                                 }
 
                                 Sqlcmd = "EXEC MMD_PRINTDOCUMENT_SETUP @p0,@p1,@p2,@p3,@p4,@p5,@p6,0";
@@ -581,7 +581,7 @@ namespace MMDProcessor
             lock (locker)
             {
 
-                string logFileFolder = System.AppDomain.CurrentDomain.BaseDirectory + "AppLog\\";
+                string logFileFolder = Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "AppLog\\");
                 string logFileName = System.DateTime.Now.ToString("MM-dd-yyyy") + ".txt";
                 string logFullPath = logFileFolder + logFileName;
 
