@@ -39,9 +39,9 @@ namespace System.Data.OleDb
 
     public class OleDbParameter
     {
-        public string ParameterName;
-        public OleDbType OleDbType;
-        public int Size;
+        internal string ParameterName;
+        internal OleDbType OleDbType;
+        internal int Size;
         public ParameterDirection Direction = ParameterDirection.Input;
         public object Value;
     }

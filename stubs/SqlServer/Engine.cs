@@ -16,6 +16,7 @@ namespace SqlServerStub
         public List<Column> Columns;
         public List<object[]> Rows = new List<object[]>();
         public int RowsAffected;
+        public string Verb = "";
     }
 
     public class Column
@@ -161,7 +162,9 @@ namespace SqlServerStub
                 {
                     if (reader.FieldCount == 0)
                     {
+                        reader.Close();
                         result.RowsAffected = Math.Max(reader.RecordsAffected, 0);
+                        result.Verb = sql.TrimStart().Split(' ', '\t', '\r', '\n')[0].ToUpperInvariant();
                         return result;
                     }
                     result.Columns = new List<Column>();

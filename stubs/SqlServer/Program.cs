@@ -322,7 +322,8 @@ namespace SqlServerStub
             {
                 if (result.Columns == null)
                 {
-                    w.Bytes(Done(doneToken, 0x01 | 0x10, result.RowsAffected));
+                    int command = result.Verb == "INSERT" ? 0xC3 : result.Verb == "DELETE" ? 0xC4 : 0xC5;
+                    w.Bytes(Done(doneToken, 0x01 | 0x10, result.RowsAffected, command));
                     continue;
                 }
                 TdsType[] types = new TdsType[result.Columns.Count];
@@ -345,12 +346,12 @@ namespace SqlServerStub
             }
         }
 
-        private static byte[] Done(byte token, int status, long rows)
+        private static byte[] Done(byte token, int status, long rows, int command = 0xC1)
         {
             TdsWriter w = new TdsWriter();
             w.Byte(token);
             w.UShort(status);
-            w.UShort(0xC1);
+            w.UShort(command);
             w.Long(rows);
             return w.ToArray();
         }

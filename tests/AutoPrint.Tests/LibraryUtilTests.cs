@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.IO;
+using System.Threading;
 using System.Xml;
 using com.norvano.dw.Application.BusinessObjects.Util;
 using Xunit;
@@ -67,6 +68,19 @@ namespace AutoPrint.Tests
             Assert.False(File.Exists(Path.Combine(folder, "a.xml")));
             Assert.ThrowsAny<Exception>(() => DwUtilBO.readFile(folder, "a.xml"));
             Directory.Delete(folder);
+        }
+
+        [Fact]
+        public void ExecuteProcessRunsInItsFolderAndAttributeValueOfAKey()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "dwexec" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            DwUtilBO.executeProcess(folder, "touch", "made.txt");
+            for (int i = 0; i < 60 && !File.Exists(Path.Combine(folder, "made.txt")); i++) Thread.Sleep(500);
+            Assert.True(File.Exists(Path.Combine(folder, "made.txt")));
+            string config = "<appSettings><add key='a' value='1'/><add key='b' value='2'/></appSettings>";
+            Assert.Equal("2", DwUtilBO.getAttributeValue(new XmlTextReader(new StringReader(config)), "b"));
+            Assert.Equal("", DwUtilBO.getAttributeValue(new XmlTextReader(new StringReader(config)), "c"));
         }
     }
 }
