@@ -9,6 +9,7 @@ using System.Globalization;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Security;
 using System.Text;
 using System.Threading;
 using System.Xml;
@@ -95,7 +96,7 @@ namespace ReportServerStub
             }
             string end = DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
             return "<RECORDSET><ROW><SP_START_TIME>" + start + "</SP_START_TIME><SP_END_TIME>" + end + "</SP_END_TIME><TIME_TAKEN_BY_SP>0</TIME_TAKEN_BY_SP><TIME_REPORT_GEN>"
-                + end + "</TIME_REPORT_GEN><ERROR_DESCRIPTION>" + SecurityElementEscape(error) + "</ERROR_DESCRIPTION></ROW></RECORDSET>";
+                + end + "</TIME_REPORT_GEN><ERROR_DESCRIPTION>" + SecurityElement.Escape(error) + "</ERROR_DESCRIPTION></ROW></RECORDSET>";
         }
 
         // ER_WS##<FILE_PATH>: a report of the data file at IN_XML_PATH, written at OUT_FILE_PATH.
@@ -127,11 +128,6 @@ namespace ReportServerStub
         {
             XmlNode n = node.SelectSingleNode(".//" + tag);
             return n == null ? "" : n.InnerText;
-        }
-
-        internal static string SecurityElementEscape(string s)
-        {
-            return System.Security.SecurityElement.Escape(s);
         }
     }
 
@@ -171,10 +167,10 @@ namespace ReportServerStub
             }
             catch (Exception exc)
             {
-                result = "<OUTPUTXML><ROW><DWERROR>" + ErEngine.SecurityElementEscape(exc.Message) + "</DWERROR></ROW></OUTPUTXML>";
+                result = "<OUTPUTXML><ROW><DWERROR>" + SecurityElement.Escape(exc.Message) + "</DWERROR></ROW></OUTPUTXML>";
             }
             string soap = "<?xml version=\"1.0\" encoding=\"utf-8\"?><soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\">"
-                + "<soap:Body><GenerateReportResponse xmlns=\"http://tempuri.org/\"><GenerateReportResult>" + ErEngine.SecurityElementEscape(result)
+                + "<soap:Body><GenerateReportResponse xmlns=\"http://tempuri.org/\"><GenerateReportResult>" + SecurityElement.Escape(result)
                 + "</GenerateReportResult></GenerateReportResponse></soap:Body></soap:Envelope>";
             byte[] body = Encoding.UTF8.GetBytes(soap);
             context.Response.ContentType = "text/xml; charset=utf-8";

@@ -80,7 +80,6 @@ namespace SqlServerStub
     class TdsSession
     {
         private const int PacketSize = 4096;
-        private static readonly byte[] Collation = { 0x09, 0x04, 0xD0, 0x00, 0x34 };
         private readonly TcpClient client;
         private readonly NetworkStream stream;
         private readonly Engine engine;
@@ -198,7 +197,7 @@ namespace SqlServerStub
             if (database == "") database = "master";
             TdsWriter w = new TdsWriter();
             EnvChange(w, 1, Encoding.Unicode.GetBytes(database), Encoding.Unicode.GetBytes("master"), true);
-            EnvChange(w, 7, Collation, new byte[0], false);
+            EnvChange(w, 7, TdsType.Collation, new byte[0], false);
             EnvChange(w, 4, Encoding.Unicode.GetBytes(PacketSize.ToString()), Encoding.Unicode.GetBytes(PacketSize.ToString()), true);
             TdsWriter ack = new TdsWriter();
             ack.Byte(1);

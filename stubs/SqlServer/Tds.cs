@@ -181,7 +181,8 @@ namespace SqlServerStub
         enum Kind { NVarChar, NVarCharMax, Int, BigInt, Float, Decimal, Guid, DateTime, Bit, Binary }
         private Kind kind;
         private int scale;
-        private static readonly byte[] Collation = { 0x09, 0x04, 0xD0, 0x00, 0x34 };
+        // SQL_Latin1_General_CP1_CI_AS
+        public static readonly byte[] Collation = { 0x09, 0x04, 0xD0, 0x00, 0x34 };
 
         // By the declared SQL type when there is one, else by the values of the column.
         public static TdsType ForColumn(string declared, List<object[]> rows, int column)
