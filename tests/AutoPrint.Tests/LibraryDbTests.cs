@@ -45,12 +45,14 @@ namespace AutoPrint.Tests
         [Fact]
         public void FetchSPResultAddsOutputValueToTheRow()
         {
-            string input = "<RECORDSET><ROW><SPNAME>dw_test_double</SPNAME>" +
+            string row = "<ROW><SPNAME>dw_test_double</SPNAME>" +
                 "<PARAM><NAME>id</NAME><VALUE>1</VALUE><TYPE>NUMBER</TYPE><DIR>INPUT PARAM</DIR></PARAM>" +
                 "<PARAM><NAME>double</NAME><VALUE></VALUE><TYPE>NUMBER</TYPE><DIR>OUTPUT PARAM</DIR><SP_COLUMN_DIRECT>2</SP_COLUMN_DIRECT><COLUMN_NAME>DOUBLED</COLUMN_NAME><SP_COLUMN_NUMBER>1</SP_COLUMN_NUMBER></PARAM>" +
-                "</ROW></RECORDSET>";
-            string result = DwErReportBO.FetchSPResult(DwDBUtilBO.getConnection("Provider=SQLOLEDB; Server=127.0.0.1," + sql.Port + "; Database=DWDB; User ID =sa; Password=x"), input);
-            Assert.Equal("<RECORDSET><ROW><NAME>INVOICE</NAME><DOUBLED>2</DOUBLED></ROW></RECORDSET>", result);
+                "</ROW>";
+            var con = DwDBUtilBO.getConnection("Provider=SQLOLEDB; Server=127.0.0.1," + sql.Port + "; Database=DWDB; User ID =sa; Password=x");
+            Assert.Equal("<RECORDSET><ROW><NAME>INVOICE</NAME><DOUBLED>2</DOUBLED></ROW></RECORDSET>", DwErReportBO.FetchSPResult(con, "<RECORDSET>" + row + "</RECORDSET>"));
+            // each procedure row counts its own input parameters
+            Assert.Equal("<RECORDSET><ROW><NAME>INVOICE</NAME><DOUBLED>2</DOUBLED></ROW></RECORDSET>", DwErReportBO.FetchSPResult(con, "<RECORDSET>" + row + row + "</RECORDSET>"));
         }
 
         [Fact]

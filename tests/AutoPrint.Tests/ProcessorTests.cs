@@ -1,5 +1,8 @@
 using System;
 using System.Data;
+using System.IO;
+using System.Net;
+using System.Threading;
 using SqlServerStub;
 using Xunit;
 
@@ -11,9 +14,9 @@ namespace AutoPrint.Tests
             "INSERT INTO MMD_DOCUMENT (docno, docou, doctype, reportname, uniquekey) VALUES ('DOC1', 1, 'INV', 'C:\\reports\\invoice.rpt', '6f9619ff-8b86-d011-b42d-00c04fc964ff');" +
             "INSERT INTO MMD_DOCUMENT (docno, docou, doctype, reportname, uniquekey) VALUES ('DOC2', 1, 'INV', 'invoice.rpt', '7f9619ff-8b86-d011-b42d-00c04fc964ff')";
 
-        private static bool Process(int port, int cmsflag)
+        private static bool Process(int port, int cmsflag, string webServiceUrl = "")
         {
-            return new MMDProcessor.MMDProcessor().Processor("127.0.0.1," + port, "sa", "x", "MMD", "", "", "", "", "", "", 9, cmsflag, "", "0", "admin", "", "localhost", "", "");
+            return new MMDProcessor.MMDProcessor().Processor("127.0.0.1," + port, "sa", "x", "MMD", "", "", "", "", "", "", 9, cmsflag, webServiceUrl, "0", "admin", "", "localhost", "", "");
         }
 
         [Fact]
@@ -29,6 +32,62 @@ namespace AutoPrint.Tests
                 Assert.Empty(Stands.Query(sql, "EXEC MMD_Document_Fet_SP").Rows);
             }
             finally { sql.Stop(); }
+        }
+
+        [Fact]
+        public void FailedDownloadOrPrintSetupMarksTheDocumentError()
+        {
+            Server sql = Stands.StartSql("001_AutoMMDService/MMDSchema.sql");
+            string url = "http://localhost:" + Stands.FreePort() + "/reimsweb/Infrastructure/InfrastructureServices/DwGenerateReportService.asmx";
+            HttpListener web = ReportServerStub.WebService.Start(url, Path.Combine(Path.GetTempPath(), "web" + Guid.NewGuid().ToString("N")));
+            string reportFiles = System.Windows.Forms.Application.StartupPath + "/ReportFiles";
+            try
+            {
+                // the service's ReportFiles folder is missing: the downloads can't be saved
+                if (Directory.Exists(reportFiles)) Directory.Delete(reportFiles, true);
+                Stands.Query(sql, Documents);
+                Assert.True(Process(sql.Port, 1, url));
+                DataTable docs = Stands.Query(sql, "SELECT docno, status FROM MMD_DOCUMENT ORDER BY docno");
+                Assert.Equal(new[] { "E", "E" }, new[] { docs.Rows[0]["status"], docs.Rows[1]["status"] });
+                Assert.Empty(Stands.Query(sql, "SELECT * FROM MMD_PRINTDOCUMENT").Rows);
+                Assert.Equal(2, Stands.Query(sql, "SELECT * FROM MMD_ERRORLOG").Rows.Count);
+
+                // the download succeeds, but the print setup can't be stored
+                Directory.CreateDirectory(reportFiles);
+                Stands.Query(sql, "DROP TABLE MMD_PRINTDOCUMENT;" +
+                    "INSERT INTO MMD_DOCUMENT (docno, docou, doctype, reportname, uniquekey) VALUES ('DOC3', 1, 'INV', 'invoice.rpt', '8f9619ff-8b86-d011-b42d-00c04fc964ff')");
+                Assert.True(Process(sql.Port, 1, url));
+                Assert.Equal("E", Stands.Query(sql, "SELECT status FROM MMD_DOCUMENT WHERE docno = 'DOC3'").Rows[0][0]);
+            }
+            finally
+            {
+                web.Stop();
+                sql.Stop();
+                if (Directory.Exists(reportFiles)) Directory.Delete(reportFiles, true);
+            }
+        }
+
+        [Fact]
+        public void PdfDownloadSavesAReportLargerThanItsBufferOverAnOlderFile()
+        {
+            byte[] pdf = new byte[250000];
+            new Random(1).NextBytes(pdf);
+            string file = Path.GetTempFileName();
+            File.WriteAllBytes(file, new byte[300000]);
+            HttpListener web = new HttpListener();
+            string url = "http://127.0.0.1:" + Stands.FreePort() + "/";
+            web.Prefixes.Add(url);
+            web.Start();
+            ThreadPool.QueueUserWorkItem(_ =>
+            {
+                HttpListenerContext context = web.GetContext();
+                context.Response.OutputStream.Write(pdf, 0, pdf.Length);
+                context.Response.Close();
+            });
+            MMDProcessor.MMDProcessor.pdfdownload(url + "report.pdf", file);
+            web.Stop();
+            Assert.Equal(pdf, File.ReadAllBytes(file));
+            File.Delete(file);
         }
 
         [Fact]

@@ -33,7 +33,8 @@ namespace AutoPrint.Tests
         [Fact]
         public void GenerateRESReportReturnsThePdfOfTheDocument()
         {
-            Stands.WriteRdwSettings(sql.Port, ErEngine.Start(0), ErEngine.Start(0));
+            // the engine's reply comes in two parts
+            Stands.WriteRdwSettings(sql.Port, new Stands.SplitEngine(0).Port, new Stands.SplitEngine(0).Port);
             string output = new DWErReportService().GenerateRESReport(Input("invoice"));
             Match path = Regex.Match(output, "^<OUTPUTXML><ROW><REPORTPATH>(.*)</REPORTPATH></ROW></OUTPUTXML>$");
             Assert.True(path.Success, output);
@@ -58,9 +59,11 @@ namespace AutoPrint.Tests
         {
             string log = Path.Combine(Stands.Bin, "RDW_Desktop.log");
             File.Delete(log);
-            // XML-data-source reports go to port 9020 unless the XLS port has the smaller heap: the XLS port is 9020 here
-            string folder = Stands.WriteRdwSettings(sql.Port, ErEngine.Start(9020), ErEngine.Start(0));
+            // XML-data-source reports go to the port with the smaller heap, here the PDF port, whose reply comes in two parts
+            Stands.SplitEngine pdf = new Stands.SplitEngine(0);
+            string folder = Stands.WriteRdwSettings(sql.Port, new Stands.SplitEngine(int.MaxValue).Port, pdf.Port);
             Assert.Equal("", new DWErReportService().GenerateRESReport(Input("invoice_xml")));
+            Assert.Contains(pdf.Requests, r => r.StartsWith("ER_WS##"));
             for (int i = 0; i < 120 && !File.Exists(log); i++) Thread.Sleep(500);
             Match paths = Regex.Match(File.ReadAllText(log), "PDF_PATH=(.*) XML_PATH=(.*)");
             Assert.StartsWith(folder + "admin_200_", paths.Groups[1].Value);

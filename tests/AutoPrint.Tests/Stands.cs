@@ -88,6 +88,38 @@ namespace AutoPrint.Tests
             return Array.FindAll(Directory.GetFiles(dir, "*.log", SearchOption.AllDirectories), f => File.ReadAllText(f).Contains(text)).Length;
         }
 
+        // An ER engine on a free port that answers ER_HE with the given heap and the rest as the stand-in does, each reply
+        // in two parts half a second apart; Requests holds the requests it got.
+        public sealed class SplitEngine
+        {
+            public readonly int Port;
+            public readonly System.Collections.Generic.List<string> Requests = new System.Collections.Generic.List<string>();
+
+            public SplitEngine(int heap)
+            {
+                System.Net.Sockets.TcpListener listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+                listener.Start();
+                Port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+                new System.Threading.Thread(() =>
+                {
+                    while (true)
+                    {
+                        using (System.Net.Sockets.TcpClient client = listener.AcceptTcpClient())
+                        {
+                            System.Net.Sockets.NetworkStream stream = client.GetStream();
+                            string line = new StreamReader(stream).ReadLine() ?? "";
+                            lock (Requests) Requests.Add(line);
+                            byte[] reply = System.Text.Encoding.UTF8.GetBytes(line.StartsWith("ER_HE") ? heap.ToString() : ReportServerStub.ErEngine.Answer(line));
+                            stream.Write(reply, 0, reply.Length / 2);
+                            stream.Flush();
+                            System.Threading.Thread.Sleep(500);
+                            stream.Write(reply, reply.Length / 2, reply.Length - reply.Length / 2);
+                        }
+                    }
+                }) { IsBackground = true }.Start();
+            }
+        }
+
         public static int FreePort()
         {
             System.Net.Sockets.TcpListener l = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);

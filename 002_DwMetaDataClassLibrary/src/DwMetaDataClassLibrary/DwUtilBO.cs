@@ -115,7 +115,7 @@ namespace com.norvano.dw.Application.BusinessObjects.Util
 				if (String.Equals(a_strFolderPath.Substring(a_strFolderPath.Length - 1), "\\"))
 					strPath = a_strFolderPath + a_strFileName;
 				else
-					strPath = a_strFolderPath + "\\" + a_strFileName;
+					strPath = a_strFolderPath + Path.DirectorySeparatorChar + a_strFileName;
 
 				if (File.Exists(strPath))
 				{
@@ -151,7 +151,7 @@ namespace com.norvano.dw.Application.BusinessObjects.Util
 				if (String.Equals(a_strFolderPath.Substring(a_strFolderPath.Length - 1), "\\"))
 					strPath = a_strFolderPath + a_strFileName;
 				else
-					strPath = a_strFolderPath + "\\" + a_strFileName;
+					strPath = a_strFolderPath + Path.DirectorySeparatorChar + a_strFileName;
 
 				StreamReader objSr = File.OpenText(strPath);
 				String strFileContent = objSr.ReadToEnd();
@@ -174,7 +174,7 @@ namespace com.norvano.dw.Application.BusinessObjects.Util
 				if (String.Equals(a_strFolderPath.Substring(a_strFolderPath.Length - 1), "\\"))
 					strPath = a_strFolderPath + a_strFileName;
 				else
-					strPath = a_strFolderPath + "\\" + a_strFileName;
+					strPath = a_strFolderPath + Path.DirectorySeparatorChar + a_strFileName;
 
 				File.Delete(strPath);
 			} catch(Exception excep)

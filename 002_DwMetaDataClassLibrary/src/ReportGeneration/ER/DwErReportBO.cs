@@ -587,7 +587,7 @@ namespace ReportGeneration.ER
                     streamWriter.WriteLine("ER_RT##" + strHeaderInputXml);
                     streamWriter.Flush();
                     //Looping the reader
-                    strReturn = "";
+                    strReturn = streamReader.ReadToEnd();
                     while (streamReader.Peek() != -1)
                     {
                         strReturn = strReturn + Convert.ToChar(streamReader.Read()).ToString();
@@ -812,6 +812,10 @@ namespace ReportGeneration.ER
                     M_C_INT_PORTNO = int.Parse(strXlsPort);
 
                 }
+                else
+                {
+                    M_C_INT_PORTNO = int.Parse(strPdfPort);
+                }
 
 
                 //generating jasper filename dynamically for concatenating jasper file in concat format
@@ -894,7 +898,7 @@ namespace ReportGeneration.ER
                 streamWriter.WriteLine("ER_WS##" + strJasperInputXml);
                 streamWriter.Flush();
                 //Looping the reader
-                strOutputXml = "";
+                strOutputXml = streamReader.ReadToEnd();
                 while (streamReader.Peek() != -1)
                 {
                     strOutputXml = strOutputXml + Convert.ToChar(streamReader.Read()).ToString();
@@ -1788,6 +1792,7 @@ namespace ReportGeneration.ER
 
                     int intHash = colsSpParam.Count;
                     hstInputParm.Clear();
+                    inputParamNumber = 0;
                     for (int k = 0; k < intHash; k++)
                     {
                         value = "";
@@ -1830,7 +1835,7 @@ namespace ReportGeneration.ER
                     //Executed SPROC and put the output XML into a document
                     datasetOutPutDS = DwDBUtilBO.RunSPReturnDataSetWithOutputParams(a_conSystem, SPName, hstInputParm);
                     finaldocument = DwXMLUtilBO.toDocument(datasetOutPutDS);
-                    docDrillXml = DwXMLUtilBO.transformXML(a_strInputXML, strOutputXslt);
+                    docDrillXml = DwXMLUtilBO.transformXML("<RECORDSET>" + sprow.OuterXml + "</RECORDSET>", strOutputXslt);
 
                     //Apply XSL for the Drill XML so we can scan through every COLUMN_NAME child.
                     xlFillRow = docDrillXml.DocumentElement.GetElementsByTagName("ROW");

@@ -292,7 +292,7 @@ namespace MMDProcessor
                                 if (this.cms_flag == 1)
                                 {
                                     stroupath = folderpath + "\\ReportFiles\\" + rptname;
-                                    DownloadFiles(cmslink, stroupath);
+                                    if (DownloadFiles(cmslink, stroupath) < 0) continue;
                                     pdfpath = folderpath + "\\ReportFiles\\" + rptname;
                                     CreateLog(stroupath, ErrFunction);
                                 }
@@ -425,6 +425,7 @@ namespace MMDProcessor
             catch (Exception exc)
             {
                 EventWriter(exc.Message, "execute sp");
+                throw;
             }
         }
 
@@ -493,6 +494,7 @@ namespace MMDProcessor
                 Sqlcmd = "EXEC MMD_ERRORLOG_SP @p0,@p1,@p2,@p3,@p4,@p5,0";
 
                 SqlWriter(Sqlcmd, SqlParameters(this.strdocno, this.strdocou, this.strdoctype, this.strmmdprinter, this.strmmdreportname, exc.Message));
+                bytesProcessed = -1;
             }
             finally
             {
@@ -533,9 +535,10 @@ namespace MMDProcessor
                 if (lenghtRead == 0) break;
                 bytesRead = bytesRead + lenghtRead;
                 dataToRead = dataToRead - lenghtRead;
+                if (dataToRead == 0) { Array.Resize(ref buffer, buffer.Length * 2); dataToRead = buffer.Length - bytesRead; }
             }
 
-            FileStream localStream = new FileStream(strFileSaveFileandPath, FileMode.OpenOrCreate, FileAccess.Write);
+            FileStream localStream = new FileStream(strFileSaveFileandPath, FileMode.Create, FileAccess.Write);
             localStream.Write(buffer, 0, bytesRead);
             stream.Close();
             localStream.Close();
