@@ -6,9 +6,20 @@ using ReportGeneration.ER;
 using SqlServerStub;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+[assembly: Xunit.TestCollectionOrderer("AutoPrint.Tests.ByName", "AutoPrint.Tests")]
 
 namespace AutoPrint.Tests
 {
+    // Runs the test classes in name order. Once ProcessorTests has called the report web service in this process, Mono reads
+    // appSettings through System.Web's configuration, which never sees the test host's .config: so LibraryDbTests goes first.
+    public class ByName : Xunit.ITestCollectionOrderer
+    {
+        public System.Collections.Generic.IEnumerable<Xunit.Abstractions.ITestCollection> OrderTestCollections(System.Collections.Generic.IEnumerable<Xunit.Abstractions.ITestCollection> testCollections)
+        {
+            return System.Linq.Enumerable.OrderBy(testCollections, c => c.DisplayName, StringComparer.Ordinal);
+        }
+    }
+
     // Starts the stand-ins in stubs/ for a test and reads back what the code under test left.
     static class Stands
     {
