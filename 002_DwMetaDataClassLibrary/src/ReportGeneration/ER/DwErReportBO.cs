@@ -1818,12 +1818,12 @@ namespace ReportGeneration.ER
 
                         if (SPColumnType.Equals(G_C_STR_INPUT_PARAM))
                         {
-                            paramDirection = 1;
+                            paramDirection = DwParamBO.INPUT_PARAMETER;
                             inputParamNumber++;
                         }
                         else if (SPColumnType.Equals(G_C_STR_OUTPUT_PARAM))
                         {
-                            paramDirection = 2;
+                            paramDirection = DwParamBO.OUTPUT_PARAMETER;
                         }
                         else
                         {
