@@ -76,7 +76,7 @@ namespace ReportGeneration.ER
             string password = "";
             try
             {
-                strProductPath = System.Reflection.Assembly.GetExecutingAssembly().Location.ToString();
+                strProductPath = System.Reflection.Assembly.GetExecutingAssembly().Location;
                 int intIndex = strProductPath.LastIndexOf(Path.DirectorySeparatorChar);
                 strProductPath = strProductPath.Substring(0, intIndex);
                 strProductPath = strProductPath + "\\RDWDesktopSettings.xml";
@@ -913,7 +913,7 @@ namespace ReportGeneration.ER
             }
             catch (Exception exp)
             {
-                txtWriter.WriteLine("Exception       :  {0}     : [ERROR]         : {1} : {2}", "GenerateXmlDSReport", DateTime.Now.ToString("dd/MM/yyyy hh:mm:ss:tt"), exp.Message.ToString());
+                txtWriter.WriteLine("Exception       :  {0}     : [ERROR]         : {1} : {2}", "GenerateXmlDSReport", DateTime.Now.ToString("dd/MM/yyyy hh:mm:ss:tt"), exp.Message);
                 throw exp;
             }
             finally
@@ -1310,7 +1310,7 @@ namespace ReportGeneration.ER
                 DwXMLUtilBO.setDocumentTagValue(docRuntimeInputXml, "LANG_ID", langId_temp);     // <LANG_ID>
                 DwXMLUtilBO.setDocumentTagValue(docRuntimeInputXml, "REPORT_ID", reportId_temp);  // <REPORT_ID>
                 DwXMLUtilBO.setDocumentTagValue(docRuntimeInputXml, "PLATFORM_FLAG", platform_flag);// <PLATFORM_FLAG>
-                strRuntimeDetailOutput = docRuntimeInputXml.OuterXml.ToString();
+                strRuntimeDetailOutput = docRuntimeInputXml.OuterXml;
 
 
 

@@ -377,7 +377,7 @@ namespace MMDProcessor
             SqlParameter[] parameters = new SqlParameter[values.Length];
             for (int i = 0; i < values.Length; i++)
             {
-                parameters[i] = new SqlParameter("@p" + i, (object)(values[i] == null ? "" : values[i].ToString()));
+                parameters[i] = new SqlParameter("@p" + i, values[i] == null ? "" : values[i].ToString());
             }
             return parameters;
         }
