@@ -128,8 +128,6 @@ namespace com.norvano.dw.Application.BusinessObjects.Util
 
             try
             {
-                double dTimeStart = (System.DateTime.Now.Ticks - 621355968000000000) / 10000;
-
                 cmdCommand.CommandType = CommandType.StoredProcedure;
 
                 //Collect all params from Hashtable to OleDbCommand Params
@@ -142,7 +140,6 @@ namespace com.norvano.dw.Application.BusinessObjects.Util
 
                 //Add OutputTable		
                 objDSResult = AddOutputTable(cmdCommand, objDSResult);
-                double dTimeEnd = (System.DateTime.Now.Ticks - 621355968000000000) / 10000;
                 return objDSResult;
             }
             catch (System.Exception excep)

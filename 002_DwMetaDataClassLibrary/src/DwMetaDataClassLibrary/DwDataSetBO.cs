@@ -15,7 +15,6 @@ namespace com.norvano.dw.Application.BusinessObjects.Util
         /// </summary>
         public DwDataSetBO()
         {
-            DataSet objDsResultSet = new DataSet();
         }
         #endregion
 

@@ -600,10 +600,6 @@ namespace ReportGeneration.ER
                     if (strReturn.IndexOf("RECORDSET") != -1 || strReturn.Equals("0") || strReturn.Equals(""))//if no error is fetched from the output.
                     {
                         docMachineNameXml = DwXMLUtilBO.getInputDocument(strReturn);
-                        string strTimeReportEnd = DwXMLUtilBO.getDocumentTagValue(docMachineNameXml, "SP_START_TIME");
-                        string strTimeStart = DwXMLUtilBO.getDocumentTagValue(docMachineNameXml, "SP_END_TIME");
-                        string strTimeOfRpt = DwXMLUtilBO.getDocumentTagValue(docMachineNameXml, "TIME_TAKEN_BY_SP");
-                        string strTimeOfRptEnd = DwXMLUtilBO.getDocumentTagValue(docMachineNameXml, "TIME_REPORT_GEN");
                         string strErrorDesc = DwXMLUtilBO.getDocumentTagValue(docMachineNameXml, "ERROR_DESCRIPTION");
                         string strRowCount = docMachineNameXml.DocumentElement.SelectSingleNode("ROW").InnerXml;
 
@@ -1002,13 +998,9 @@ namespace ReportGeneration.ER
             string strDsName = "";
 
             XmlDataDocument docInputXml = null;
-            XmlDataDocument docReportXml = null;
             XmlDataDocument docMacroInputXml = null;
             XmlDataDocument docCDRXDIReportXml = null;
-            XmlDataDocument docServerConnxml = null;
             XmlDataDocument docAppInputxml = null;
-            XmlDataDocument docReportInputXml = null;
-            XmlDataDocument docServerConnxmlnew = null;
             XmlDataDocument docPaperxml = null;
             XmlDataDocument docSettingsXml = null;
             XmlDataDocument docTempXml = new XmlDataDocument();
@@ -1045,8 +1037,6 @@ namespace ReportGeneration.ER
                 }
 
                 a_strDataFileName = strReportId + "_DATA_" + strReportGuid + ".xml";
-
-                XmlElement reportinfo = docInputXml.DocumentElement;
 
                 strReportType = DwXMLUtilBO.getDocumentTagValue(docInputXml, "REPORT_TYPE");
 
@@ -1125,7 +1115,6 @@ namespace ReportGeneration.ER
                 {
                     DsxmlDocment.GetElementsByTagName("INPUTXML").Item(0).AppendChild(node);
                 }
-                string layOut = DwXMLUtilBO.getXML(DsxmlDocment);
 
                 string strFileTOBECreated = "<XML_DATA_FILENAME>" + strRevwFileNamePath + "</XML_DATA_FILENAME>";
                 XmlDataDocument docRuntimeInputXml = DwXMLUtilBO.getInputDocument(strFileTOBECreated);
@@ -1238,13 +1227,9 @@ namespace ReportGeneration.ER
             finally
             {
                 docInputXml = null;
-                docReportXml = null;
                 docMacroInputXml = null;
                 docCDRXDIReportXml = null;
-                docServerConnxml = null;
                 docAppInputxml = null;
-                docReportInputXml = null;
-                docServerConnxmlnew = null;
                 docSettingsXml = null;
                 docPaperxml = null;
                 docTempXml = null;
