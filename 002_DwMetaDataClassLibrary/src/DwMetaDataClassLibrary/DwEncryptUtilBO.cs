@@ -99,8 +99,8 @@ namespace com.norvano.dw.Application.BusinessObjects.Util
                 byte[] encryptedData = Convert.FromBase64String(a_strCipherText);
                 objPwd = new PasswordDeriveBytes(a_strKey, new byte[] { 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00 });
                 //) Decrypt the data, returned as unencrypted type.
-                byte[] encryptedData1 = decrypt(encryptedData, objPwd.GetBytes(32), objPwd.GetBytes(16));
-                return System.Text.Encoding.Unicode.GetString(encryptedData1);
+                byte[] decryptedData = decrypt(encryptedData, objPwd.GetBytes(32), objPwd.GetBytes(16));
+                return System.Text.Encoding.Unicode.GetString(decryptedData);
             }
             catch (System.Exception excep)
             {

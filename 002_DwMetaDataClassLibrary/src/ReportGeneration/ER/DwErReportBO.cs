@@ -161,7 +161,7 @@ namespace ReportGeneration.ER
             XmlDataDocument docXmlDataSet = null;
             XmlDataDocument docXmlReportList = null;
             XmlDataDocument docXmlPageSettings = null;
-            XmlDataDocument docMachineNameXml = new XmlDataDocument();
+            XmlDataDocument docReturnXml = new XmlDataDocument();
             XmlDataDocument docTempletXml = new XmlDataDocument();
             XmlElement eleOutputFile = null;
             XmlElement eleParamRow = null;
@@ -184,7 +184,7 @@ namespace ReportGeneration.ER
             string strReturn = "";
             string strXmlDsReturn = "";
             string strReportName = "";
-            string strReportID = "";
+            string strColumnName = "";
             string strReportId = "";
             string strUserId = "";
             string strRoleId = "";
@@ -202,9 +202,9 @@ namespace ReportGeneration.ER
             //object
             object[] strRptArgs = new object[7];
             string strExcelRowCount = "";
-            string strRourceType = "<EXCELROWLIMIT></EXCELROWLIMIT>";
-            string strRawOradbType = "<ORACLE_CON_TYPE_TNS></ORACLE_CON_TYPE_TNS>";
-            string strTnsPathType = "<TNS_FILE_PATH></TNS_FILE_PATH>";
+            string strExcelRowLimitXml = "<EXCELROWLIMIT></EXCELROWLIMIT>";
+            string strOracleConTypeTnsXml = "<ORACLE_CON_TYPE_TNS></ORACLE_CON_TYPE_TNS>";
+            string strTnsFilePathXml = "<TNS_FILE_PATH></TNS_FILE_PATH>";
             string strRowSourceValue = "";
             string strCachedRowSourceFlag = "<USE_CACHED_ROWSET></USE_CACHED_ROWSET>";
             string strCdrDrilltroughYn = "0";
@@ -239,12 +239,12 @@ namespace ReportGeneration.ER
 
                 strExcelRowCount = "";
 
-                docHeaderInputXml = DwXMLUtilBO.getInputDocument(strRourceType);
+                docHeaderInputXml = DwXMLUtilBO.getInputDocument(strExcelRowLimitXml);
                 docHeaderInputXml.GetElementsByTagName("EXCELROWLIMIT").Item(0).InnerText = strExcelRowCount;
 
-                docRuntimeInputXml = DwXMLUtilBO.getInputDocument(strRawOradbType);
+                docRuntimeInputXml = DwXMLUtilBO.getInputDocument(strOracleConTypeTnsXml);
                 docRuntimeInputXml.GetElementsByTagName("ORACLE_CON_TYPE_TNS").Item(0).InnerText = "";
-                docRuntimeOutputXml = DwXMLUtilBO.getInputDocument(strTnsPathType);
+                docRuntimeOutputXml = DwXMLUtilBO.getInputDocument(strTnsFilePathXml);
                 docRuntimeOutputXml.GetElementsByTagName("TNS_FILE_PATH").Item(0).InnerText = "";
 
                 strRowSourceValue = "N";
@@ -401,13 +401,13 @@ namespace ReportGeneration.ER
                             //COLumn_Name
                             eleSPRootParamRow = (XmlElement)xmlInputParamList.Item(i2);
 
-                            strReportID = DwXMLUtilBO.getElementTagValue(eleSPRootParamRow, "COLUMN_NAME");
+                            strColumnName = DwXMLUtilBO.getElementTagValue(eleSPRootParamRow, "COLUMN_NAME");
 
                             for (Int32 i3 = 0; i3 < intSpRootParamCount; i3++)
                             {
                                 strXmlParamName = xmlSPRootParamList[i3].Attributes["ParamName"].Value;
 
-                                if (strXmlParamName.Equals(strReportID))
+                                if (strXmlParamName.Equals(strColumnName))
                                 {
                                     strXmlParamValue = xmlSPRootParamList[i3].Attributes["ParamValue"].Value;
                                     DwXMLUtilBO.setElementTagValue(eleSPRootParamRow, "VALUE", strXmlParamValue);
@@ -599,9 +599,9 @@ namespace ReportGeneration.ER
 
                     if (strReturn.IndexOf("RECORDSET") != -1 || strReturn.Equals("0") || strReturn.Equals(""))//if no error is fetched from the output.
                     {
-                        docMachineNameXml = DwXMLUtilBO.getInputDocument(strReturn);
-                        string strErrorDesc = DwXMLUtilBO.getDocumentTagValue(docMachineNameXml, "ERROR_DESCRIPTION");
-                        string strRowCount = docMachineNameXml.DocumentElement.SelectSingleNode("ROW").InnerXml;
+                        docReturnXml = DwXMLUtilBO.getInputDocument(strReturn);
+                        string strErrorDesc = DwXMLUtilBO.getDocumentTagValue(docReturnXml, "ERROR_DESCRIPTION");
+                        string strRowCount = docReturnXml.DocumentElement.SelectSingleNode("ROW").InnerXml;
 
                         if (!strErrorDesc.Equals(""))
                         {
@@ -695,7 +695,7 @@ namespace ReportGeneration.ER
             string strAppId;
             string strReportPath1;
             string strCsvPath;
-            string jasperPdfFileName;
+            string xmlDataFileName;
             try
             {
                 txtWriter.WriteLine("Info        :  {0}     : [C_STR_START]         : {1} : {2}", "GenerateXmlDSReport", DateTime.Now.ToString("dd/MM/yyyy hh:mm:ss:tt"), C_STR_START);
@@ -875,8 +875,8 @@ namespace ReportGeneration.ER
                 docJasperInputXml.DocumentElement.AppendChild(runTimeXML);
 
 
-                jasperPdfFileName = M_C_STR_REPORT_PATH + strReportId + "_DATA_" + strReportGuid + ".xml";
-                DwXMLUtilBO.setDocumentTagValue(docJasperInputXml, "XML_DATA_FILENAME", jasperPdfFileName);
+                xmlDataFileName = M_C_STR_REPORT_PATH + strReportId + "_DATA_" + strReportGuid + ".xml";
+                DwXMLUtilBO.setDocumentTagValue(docJasperInputXml, "XML_DATA_FILENAME", xmlDataFileName);
 
                 strJasperInputXml = DwXMLUtilBO.getXML(docJasperInputXml);
                 txtWriter.WriteLine("Info        :  {0}     : [strJasperInputXml]   : {1} : {2}", "GenerateXmlDSReport", DateTime.Now.ToString("dd/MM/yyyy hh:mm:ss:tt"), maskPassword(strJasperInputXml));
@@ -1605,7 +1605,7 @@ namespace ReportGeneration.ER
             string methodName = "GenerateRESReport";
             string strReportRootPath = "";
             string strReportName = "";
-            string strJasperName = "";
+            string strDataFileName = "";
             string strGUID = "";
             string strReportOutput = "";
             string strOutputXml;
@@ -1639,12 +1639,12 @@ namespace ReportGeneration.ER
                         return strErrorValue;
                     }
                     strGUID = System.Guid.NewGuid().ToString();
-                    strJasperName = strReportId + "_DATA_" + strGUID + ".xml";
+                    strDataFileName = strReportId + "_DATA_" + strGUID + ".xml";
 
                     // Save the input as the report data file
-                    DwUtilBO.saveFile(strReportRootPath, strJasperName, a_strInputXML);
-                    strReportOutput = "<OUTPUTXML><ROW><XML_DATA_FILENAME>" + strJasperName + "</XML_DATA_FILENAME></ROW></OUTPUTXML>";
-                    strReportOutput = generateJasperReport(strJasperName, strGUID, a_strInputXML);
+                    DwUtilBO.saveFile(strReportRootPath, strDataFileName, a_strInputXML);
+                    strReportOutput = "<OUTPUTXML><ROW><XML_DATA_FILENAME>" + strDataFileName + "</XML_DATA_FILENAME></ROW></OUTPUTXML>";
+                    strReportOutput = generateJasperReport(strDataFileName, strGUID, a_strInputXML);
                 }
                 txtWriter.WriteLine("Info        :  {0}       : [strOutputXml]        : {1} : {2}", methodName, DateTime.Now.ToString("dd/MM/yyyy hh:mm:ss:tt"), strReportOutput);
                 txtWriter.WriteLine("Info        :  {0}       : [C_STR_END]           : {1} : {2}", methodName, DateTime.Now.ToString("dd/MM/yyyy hh:mm:ss:tt"), C_STR_END);
@@ -1758,10 +1758,10 @@ namespace ReportGeneration.ER
                 string strDrillParamValue = "";
                 DwDataSetBO datasetOutPutDS;
                 Hashtable hstInputParm = new Hashtable();
-                OleDbType strParamType;
+                OleDbType paramOleDbType;
                 int inputParamNumber = 0;
                 int paramDirection = 0;
-                int isparamMatched;
+                int outputParamCount;
 
                 //Get all the Store Proc Parameters two tables
                 strOutputXslt = "<xsl:stylesheet xmlns:xsl='http://www.w3.org/1999/XSL/Transform' version='1.0'><xsl:template match='/RECORDSET'><RECORDSET><xsl:for-each select='ROW/PARAM[SP_COLUMN_DIRECT =\"2\"]'><ROW><COLUMN_NAME><xsl:value-of select = './COLUMN_NAME'/></COLUMN_NAME><VALUE><xsl:value-of select = './VALUE'/></VALUE><TYPE><xsl:value-of select = './TYPE'/></TYPE><SP_COLUMN_NUMBER><xsl:value-of select = './SP_COLUMN_NUMBER'/></SP_COLUMN_NUMBER></ROW></xsl:for-each></RECORDSET></xsl:template></xsl:stylesheet>";
@@ -1797,7 +1797,7 @@ namespace ReportGeneration.ER
                             paramType = "5";
                         else
                             paramType = "3";
-                        strParamType = getParamType(paramType);
+                        paramOleDbType = getParamType(paramType);
 
                         SPColumnType = DwXMLUtilBO.getNodeValue(spparamrow, "DIR").ToUpper();
 
@@ -1815,7 +1815,7 @@ namespace ReportGeneration.ER
                             paramDirection = int.Parse(SPColumnType);
                         }
 
-                        hstInputParm.Add((k+1).ToString(), new DwParamBO(value, strParamType, paramDirection));
+                        hstInputParm.Add((k+1).ToString(), new DwParamBO(value, paramOleDbType, paramDirection));
                     }
                     //Executed SPROC and put the output XML into a document
                     datasetOutPutDS = DwDBUtilBO.RunSPReturnDataSetWithOutputParams(a_conSystem, SPName, hstInputParm);
@@ -1825,9 +1825,9 @@ namespace ReportGeneration.ER
                     //Apply XSL for the Drill XML so we can scan through every COLUMN_NAME child.
                     xlFillRow = docDrillXml.DocumentElement.GetElementsByTagName("ROW");
 
-                    isparamMatched = xlFillRow.Count;
+                    outputParamCount = xlFillRow.Count;
 
-                    for (int l = 0; l < isparamMatched; l++)
+                    for (int l = 0; l < outputParamCount; l++)
                     {
                         int intOutputParamRow = 0;
                         strDrillParamValue = null;
