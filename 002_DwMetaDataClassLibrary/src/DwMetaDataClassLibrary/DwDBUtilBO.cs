@@ -33,7 +33,7 @@ namespace com.norvano.dw.Application.BusinessObjects.Util
             String strPassword = ConfigurationSettings.AppSettings["DBPassword"];
 
             String strPasswordDecrypt = DwEncryptUtilBO.decrypt(strPassword);
-            String strConnectionString = "ProvideR=" + strProvider + "; Server=" + strServer + "; Database=" + strDatabase + "; User ID =" + strUserID + "; Password=" + strPasswordDecrypt;
+            String strConnectionString = "Provider=" + strProvider + "; Server=" + strServer + "; Database=" + strDatabase + "; User ID =" + strUserID + "; Password=" + strPasswordDecrypt;
 
             return strConnectionString;
         }
