@@ -80,14 +80,42 @@ namespace AutoPrint.Tests
             web.Start();
             ThreadPool.QueueUserWorkItem(_ =>
             {
-                HttpListenerContext context = web.GetContext();
-                context.Response.OutputStream.Write(pdf, 0, pdf.Length);
-                context.Response.Close();
+                for (int i = 0; i < 2; i++)
+                {
+                    HttpListenerContext context = web.GetContext();
+                    context.Response.OutputStream.Write(pdf, 0, pdf.Length);
+                    context.Response.Close();
+                }
             });
             MMDProcessor.MMDProcessor.pdfdownload(url + "report.pdf", file);
+            Assert.Equal(pdf, File.ReadAllBytes(file));
+            // Download has the whole report saved when it returns
+            File.Delete(file);
+            MMDProcessor.MMDProcessor.Download(url + "report.pdf", file, "");
             web.Stop();
             Assert.Equal(pdf, File.ReadAllBytes(file));
             File.Delete(file);
+        }
+
+        [Fact]
+        public void LogFileHeldElsewhereFailsThatLogCallOnlyAndFreesTheLog()
+        {
+            MMDProcessor.MMDProcessor processor = new MMDProcessor.MMDProcessor();
+            processor.CreateLog("first", "test");
+            string log = Path.Combine(Stands.Bin, "AppLog", DateTime.Now.ToString("MM-dd-yyyy") + ".txt");
+            Exception failed = null;
+            using (new FileStream(log, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+            {
+                Thread other = new Thread(() => { try { processor.CreateLog("held", "test"); } catch (Exception e) { failed = e; } });
+                other.Start();
+                other.Join();
+            }
+            Assert.IsAssignableFrom<IOException>(failed);
+            // the failed call let go of the log's mutex: this thread takes it at once
+            try { Assert.True(MMDProcessor.MMDProcessor.mutex.WaitOne(0)); }
+            finally { MMDProcessor.MMDProcessor.mutex.ReleaseMutex(); }
+            processor.CreateLog("after", "test");
+            Assert.Contains("Message : after", File.ReadAllText(log));
         }
 
         [Fact]

@@ -72,7 +72,7 @@ namespace AutoPrint.Tests
         public void CmsFlag2RecordsTheReportPathOfTheErEngine()
         {
             AddDocument("DOC1", "invoice.rpt");
-            AddDocument("DOC2", "invoice.rpt");
+            AddDocument("DOC&<2>", "invoice.rpt");
             using (ServiceRun service = new ServiceRun(sql.Port, 2, ""))
             {
                 string folder = Stands.WriteRdwSettings(sql.Port, ErEngine.Start(0), ErEngine.Start(0), service.Dir);
@@ -86,6 +86,25 @@ namespace AutoPrint.Tests
                     Assert.Contains("documentno_in: " + row["docno"], Stands.PdfText((string)row["pdfpath"]));
                 }
             }
+        }
+
+        [Fact]
+        public void ShortSettingsFileIsLetGoAndATickEndingAfterStopLeavesTheTimerOff()
+        {
+            Type type = typeof(AutoPrintMMDService.MMDServiceInstaller).Assembly.GetType("AutoPrintMMDService.AutoMMDService");
+            object service = Activator.CreateInstance(type);
+            string dir = Path.Combine(Path.GetTempPath(), "svc" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            type.GetField("folderpath").SetValue(service, dir);
+            string settings = Path.Combine(dir, "MMDSettings.ini");
+            File.WriteAllLines(settings, new[] { "127.0.0.1," + sql.Port, "sa" });
+            type.GetMethod("Initialize").Invoke(service, null);
+            // the settings file can be put right while the service runs
+            File.WriteAllLines(settings, new[] { "127.0.0.1," + sql.Port, "sa", "x", "MMD", "ReportFiles", "1", "localhost", "admin", "", "N", "", "9", "0", "", "0", "admin", "reportlogo.bmp", "localhost", "", "" });
+            System.Reflection.BindingFlags hidden = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+            type.GetMethod("OnStop", hidden).Invoke(service, null);
+            type.GetMethod("OnElapsedTime").Invoke(service, new object[] { null, null });
+            Assert.False(((System.Timers.Timer)type.GetField("t1", hidden).GetValue(service)).Enabled);
         }
 
         [Fact]

@@ -27,6 +27,7 @@ namespace AutoPrintMMDService
         public string str_netuser, str_netpwd;
 
         public StreamReader streamread;
+        private bool stopped;
         public AutoMMDService()
         {
             string ErrFunction = "AutoMMDService";
@@ -123,6 +124,7 @@ namespace AutoPrintMMDService
             }
             catch (Exception exc)
             {
+                if (this.streamread != null) this.streamread.Close();
                 EventWriter(exc.Message, ErrFunction);
             }
         }
@@ -131,6 +133,7 @@ namespace AutoPrintMMDService
             try
             {
                 t1.Elapsed += new System.Timers.ElapsedEventHandler(this.OnElapsedTime);
+                this.stopped = false;
                 t1.Enabled = true;
             }
             catch (Exception exc)
@@ -142,7 +145,11 @@ namespace AutoPrintMMDService
         {
             try
             {
-                t1.Enabled = false;
+                lock (this.t1)
+                {
+                    this.stopped = true;
+                    t1.Enabled = false;
+                }
             }
             catch (Exception exc)
             {
@@ -170,7 +177,10 @@ namespace AutoPrintMMDService
             strstatus = MMD.Processor(this.strserver, this.strusername, this.strpassword, this.strdatabase, this.strfdrpath, this.cmsserver, this.cmsusername, this.cmspassword, this.cmsauthen, this.cmslogopath, this.cmspapersz, this.cmsflag, this.cmswebservurl, this.str_customer, this.str_user, this.str_reportlogo, this.str_hostname, this.str_netuser, this.str_netpwd);
 
             MMD = null;
-            this.t1.Start();
+            lock (this.t1)
+            {
+                if (!this.stopped) this.t1.Start();
+            }
         }
         public void EventWriter(string Errmessage, string ErrFunction)
         {

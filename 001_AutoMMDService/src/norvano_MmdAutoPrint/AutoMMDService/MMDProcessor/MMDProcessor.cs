@@ -4,6 +4,7 @@ using System.ServiceProcess;
 using System.IO;
 using System.Threading;
 using System.Net;
+using System.Security;
 using System.Data;
 using AutoPrintMMDService.ramcobl277;
 using ReportGeneration.ER;
@@ -246,7 +247,7 @@ namespace MMDProcessor
                             {
                                 str_customer = "";
                             }
-                            this.dw_str = @"<ReportDataInput SchemaVersion='1.0.0.0'><ReportContext><USER_ID>" + str_user + @"</USER_ID><ROLE_ID>1</ROLE_ID><REPORT_NAME>" + strrptname + @"</REPORT_NAME><LANG_ID>1</LANG_ID><REPORT_TYPE>PDF</REPORT_TYPE><OU_ID>" + strdocou + @"</OU_ID><SEGMENT_CODE>" + str_customer + @"</SEGMENT_CODE><HOST_NAME>" + str_hostname + @"</HOST_NAME></ReportContext><ReportInformation ReportName='" + strrptname + @"'><ReportCustomization><Customization CustomizationType='ReportParameter' CustomName='reportlogo' CustomValue='D:\Program Files\VirtualWorks\iis\ExtUi\AutoMMD\reportlogo.bmp'/></ReportCustomization><ReportDataSource><RDBMSDataSource><StoredProcedure ProcedureName='command'><SPParameter ParamName='guid' ParamValue='" + strmmduniquekey + @"'/><SPParameter ParamName='documentno_in' ParamValue='" + strdocno + @"'/><SPParameter ParamName='doctype_in' ParamValue='" + strdoctype + @"'/><SPParameter ParamName='opt1_in' ParamValue='" + stropt1 + @"'/><SPParameter ParamName='opt2_in' ParamValue='" + stropt2 + @"'/><SPParameter ParamName='reportlogo' ParamValue='" + str_reportlogo + @"'/><SPParameter ParamName='ctxt_ouinstance_in' ParamValue='" + strdocou + @"'/></StoredProcedure></RDBMSDataSource></ReportDataSource></ReportInformation></ReportDataInput>";
+                            this.dw_str = @"<ReportDataInput SchemaVersion='1.0.0.0'><ReportContext><USER_ID>" + str_user + @"</USER_ID><ROLE_ID>1</ROLE_ID><REPORT_NAME>" + SecurityElement.Escape(strrptname) + @"</REPORT_NAME><LANG_ID>1</LANG_ID><REPORT_TYPE>PDF</REPORT_TYPE><OU_ID>" + strdocou + @"</OU_ID><SEGMENT_CODE>" + str_customer + @"</SEGMENT_CODE><HOST_NAME>" + str_hostname + @"</HOST_NAME></ReportContext><ReportInformation ReportName='" + SecurityElement.Escape(strrptname) + @"'><ReportCustomization><Customization CustomizationType='ReportParameter' CustomName='reportlogo' CustomValue='D:\Program Files\VirtualWorks\iis\ExtUi\AutoMMD\reportlogo.bmp'/></ReportCustomization><ReportDataSource><RDBMSDataSource><StoredProcedure ProcedureName='command'><SPParameter ParamName='guid' ParamValue='" + strmmduniquekey + @"'/><SPParameter ParamName='documentno_in' ParamValue='" + SecurityElement.Escape(strdocno) + @"'/><SPParameter ParamName='doctype_in' ParamValue='" + SecurityElement.Escape(strdoctype) + @"'/><SPParameter ParamName='opt1_in' ParamValue='" + SecurityElement.Escape(stropt1) + @"'/><SPParameter ParamName='opt2_in' ParamValue='" + SecurityElement.Escape(stropt2) + @"'/><SPParameter ParamName='reportlogo' ParamValue='" + SecurityElement.Escape(str_reportlogo) + @"'/><SPParameter ParamName='ctxt_ouinstance_in' ParamValue='" + strdocou + @"'/></StoredProcedure></RDBMSDataSource></ReportDataSource></ReportInformation></ReportDataInput>";
                             this.k++;
                             this.CreateLog(dw_str, ErrFunction);
                             if (this.cms_flag == 1)
@@ -401,6 +402,7 @@ namespace MMDProcessor
 
             catch (Exception exc)
             {
+                sqlconection.Dispose();
                 EventWriter(exc.Message,  "execute sp");
             }
         }
@@ -424,6 +426,7 @@ namespace MMDProcessor
 
             catch (Exception exc)
             {
+                sqlconection.Dispose();
                 EventWriter(exc.Message, "execute sp");
                 throw;
             }
@@ -437,7 +440,7 @@ namespace MMDProcessor
             strURLFileandPath = strURLFileandPath.Replace("\\", "//");
             using (WebClient webclient = new WebClient())
             {
-                webclient.DownloadFileAsync(new Uri(strURLFileandPath, UriKind.Absolute), strFileSaveFileandPath);
+                webclient.DownloadFile(new Uri(strURLFileandPath, UriKind.Absolute), strFileSaveFileandPath);
             }
         }
 
@@ -559,7 +562,7 @@ namespace MMDProcessor
                     printprocess.StartInfo.UseShellExecute = true;
                     printprocess.StartInfo.CreateNoWindow = true;
                     printprocess.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
-                    printprocess.StartInfo.Arguments = "\"" + this.strmmdprinter + "\"";
+                    printprocess.StartInfo.Arguments = "\"" + printerName + "\"";
                     printprocess.Start();
                     printprocess.EnableRaisingEvents = true;
 
@@ -580,44 +583,49 @@ namespace MMDProcessor
         public void CreateLog(string error, string function)
         {
             mutex.WaitOne();
-
-            lock (locker)
+            StreamWriter w = null;
+            try
             {
 
-                string logFileFolder = Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "AppLog\\");
-                string logFileName = System.DateTime.Now.ToString("MM-dd-yyyy") + ".txt";
-                string logFullPath = logFileFolder + logFileName;
-
-
-
-                FileStream fss;
-
-                if (!Directory.Exists(logFileFolder))
-                {
-                    Directory.CreateDirectory(logFileFolder);
-                }
-                if (!File.Exists(logFullPath))
+                lock (locker)
                 {
 
-                    fss = new FileStream(logFullPath, FileMode.OpenOrCreate, FileAccess.ReadWrite);
-                    fss.Close();
+                    string logFileFolder = Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "AppLog\\");
+                    string logFileName = System.DateTime.Now.ToString("MM-dd-yyyy") + ".txt";
+                    string logFullPath = logFileFolder + logFileName;
+
+
+
+                    FileStream fss;
+
+                    if (!Directory.Exists(logFileFolder))
+                    {
+                        Directory.CreateDirectory(logFileFolder);
+                    }
+                    if (!File.Exists(logFullPath))
+                    {
+
+                        fss = new FileStream(logFullPath, FileMode.OpenOrCreate, FileAccess.ReadWrite);
+                        fss.Close();
+                    }
+
+
+                    FileStream f = new FileStream(logFullPath, FileMode.Append, FileAccess.Write);
+                    w = new StreamWriter(f);
+
+                    var builder = new System.Text.StringBuilder();
+                    builder.AppendLine("Source  : " + function);
+                    builder.AppendLine("Message : " + error);
+                    builder.AppendLine("Message : " + this.strdocno);
+                    builder.AppendLine("DateTime: " + DateTime.Now.ToString("dd-MMM-yyyy HH:mm:ss tt ")); builder.AppendLine("-------------------------------------------------------------------");
+                    w.WriteLine(builder);
                 }
-
-
-                FileStream f = new FileStream(logFullPath, FileMode.Append, FileAccess.Write);
-                StreamWriter w = new StreamWriter(f);
-
-                var builder = new System.Text.StringBuilder();
-                builder.AppendLine("Source  : " + function);
-                builder.AppendLine("Message : " + error);
-                builder.AppendLine("Message : " + this.strdocno);
-                builder.AppendLine("DateTime: " + DateTime.Now.ToString("dd-MMM-yyyy HH:mm:ss tt ")); builder.AppendLine("-------------------------------------------------------------------");
-                w.WriteLine(builder);
-
-                if (w != null) w.Close();
             }
-
-            mutex.ReleaseMutex();
+            finally
+            {
+                if (w != null) w.Close();
+                mutex.ReleaseMutex();
+            }
         }
 
         //this is the extra function that is used to print the pdf in local system
