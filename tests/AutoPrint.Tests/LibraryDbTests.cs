@@ -22,7 +22,8 @@ namespace AutoPrint.Tests
                 "INSERT INTO dw_report_lang (report_id, lang_id, report_name) VALUES (1, 1, 'INVOICE');" +
                 "INSERT INTO dw_report_lang (report_id, lang_id, report_name) VALUES (2, 1, 'NOMETA');\nGO\n" +
                 "CREATE PROCEDURE dw_test_double @a_n_id int, @a_n_double int OUTPUT AS\n" +
-                "SELECT report_name NAME FROM dw_report_lang WHERE report_id = @a_n_id;\nSET @a_n_double = @a_n_id * 2;\nGO\n");
+                "SELECT report_name NAME FROM dw_report_lang WHERE report_id = @a_n_id;\nSET @a_n_double = @a_n_id * 2;\nGO\n" +
+                "CREATE PROCEDURE dw_test_since @a_d_since datetime AS\nSELECT report_name NAME FROM dw_report_lang WHERE report_id = 1 AND @a_d_since IS NULL;\nGO\n");
             Stands.WriteRdwSettings(sql.Port, 1, 1);
         }
 
@@ -40,6 +41,10 @@ namespace AutoPrint.Tests
             Assert.Equal("<ReportMetadata><Param Name='docno'/></ReportMetadata>", service.Metadata(Request("INVOICE")));
             Assert.Equal("<OUTPUTXML><ROW><DWERROR>Report name does not exist</DWERROR></ROW></OUTPUTXML>", service.Metadata(Request("UNKNOWN")));
             Assert.Equal("<OUTPUTXML><ROW><DWERROR>Report metadata unavailable</DWERROR></ROW></OUTPUTXML>", service.Metadata(Request("NOMETA")));
+            string settings = Path.Combine(Path.GetDirectoryName(typeof(DwErReportBO).Assembly.Location), "RDWDesktopSettings.xml");
+            File.Move(settings, settings + ".away");
+            try { Assert.Throws<FileNotFoundException>(() => service.Metadata(Request("INVOICE"))); }
+            finally { File.Move(settings + ".away", settings); }
         }
 
         [Fact]
@@ -53,6 +58,9 @@ namespace AutoPrint.Tests
             Assert.Equal("<RECORDSET><ROW><NAME>INVOICE</NAME><DOUBLED>2</DOUBLED></ROW></RECORDSET>", DwErReportBO.FetchSPResult(con, "<RECORDSET>" + row + "</RECORDSET>"));
             // each procedure row counts its own input parameters
             Assert.Equal("<RECORDSET><ROW><NAME>INVOICE</NAME><DOUBLED>2</DOUBLED></ROW></RECORDSET>", DwErReportBO.FetchSPResult(con, "<RECORDSET>" + row + row + "</RECORDSET>"));
+            // a date parameter without a value goes as null
+            Assert.Equal("<RECORDSET><ROW><NAME>INVOICE</NAME></ROW></RECORDSET>", DwErReportBO.FetchSPResult(con,
+                "<RECORDSET><ROW><SPNAME>dw_test_since</SPNAME><PARAM><NAME>since</NAME><VALUE></VALUE><TYPE>DATE</TYPE><DIR>INPUT PARAM</DIR></PARAM></ROW></RECORDSET>"));
         }
 
         [Fact]
@@ -71,6 +79,8 @@ namespace AutoPrint.Tests
             Assert.StartsWith("Metadata Request XML Validation failed : ", e.Message);
             e = Assert.ThrowsAny<Exception>(() => bo.ValidateMetadataRequestXml("<ReportMetadataRequest/>", xsd, "response"));
             Assert.StartsWith("Metadata Response XML Validation failed : ", e.Message);
+            // the schema file is let go after each validation
+            File.WriteAllText(xsd, "");
         }
 
         [Fact]

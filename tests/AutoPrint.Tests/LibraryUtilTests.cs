@@ -73,7 +73,7 @@ namespace AutoPrint.Tests
         [Fact]
         public void ExecuteProcessRunsInItsFolderAndAttributeValueOfAKey()
         {
-            string folder = Path.Combine(Path.GetTempPath(), "dwexec" + Guid.NewGuid().ToString("N"));
+            string folder = Path.Combine(Path.GetTempPath(), "dwexec{" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
             DwUtilBO.executeProcess(folder, "touch", "made.txt");
             for (int i = 0; i < 60 && !File.Exists(Path.Combine(folder, "made.txt")); i++) Thread.Sleep(500);

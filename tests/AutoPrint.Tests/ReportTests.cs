@@ -52,6 +52,23 @@ namespace AutoPrint.Tests
             Assert.Equal("<OUTPUTXML><ROW><DWERROR>Report doesn't exist</DWERROR></ROW></OUTPUTXML>", service.GenerateRESReport(Input("nosuchreport")));
             Assert.StartsWith("<OUTPUTXML><ROW><DWERROR>", service.GenerateRESReport(Input("invoice")));
             Assert.Empty(Directory.GetFiles(folder, "*.pdf"));
+            // a heap query that times out closes its connection
+            System.Net.Sockets.TcpListener silent = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            silent.Start();
+            Stands.WriteRdwSettings(sql.Port, ((System.Net.IPEndPoint)silent.LocalEndpoint).Port, Stands.FreePort());
+            string output = null;
+            Thread report = new Thread(() => output = new DWErReportService().GenerateRESReport(Input("invoice")));
+            report.Start();
+            using (System.Net.Sockets.TcpClient client = silent.AcceptTcpClient())
+            {
+                client.ReceiveTimeout = 60000;
+                StreamReader request = new StreamReader(client.GetStream());
+                Assert.Equal("ER_HE", request.ReadLine());
+                Assert.Null(request.ReadLine());
+            }
+            silent.Stop();
+            report.Join();
+            Assert.StartsWith("<OUTPUTXML><ROW><DWERROR>", output);
         }
 
         [Fact]

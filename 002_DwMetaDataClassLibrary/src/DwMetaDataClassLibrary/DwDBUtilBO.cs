@@ -210,7 +210,10 @@ namespace com.norvano.dw.Application.BusinessObjects.Util
                         break;
                     case OleDbType.Date:
                         param = a_cmdCommand.Parameters.Add("@" + i.ToString(), OleDbType.Date, 8);
-                        param.Value = DateTime.Parse(objParam.Value());
+                        if (objParam.Value() != "")
+                            param.Value = DateTime.Parse(objParam.Value());
+                        else
+                            param.Value = System.DBNull.Value;
                         break;
                     case OleDbType.VarWChar:
                         param = a_cmdCommand.Parameters.Add("@" + i.ToString(), OleDbType.VarWChar, 4000);

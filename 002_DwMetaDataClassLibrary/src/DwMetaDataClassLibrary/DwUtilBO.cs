@@ -130,6 +130,7 @@ namespace com.norvano.dw.Application.BusinessObjects.Util
 			{
 				throw excep;
 			} finally {
+				if (objSw != null) objSw.Close();
 				objSw = null;
 			}
 		}
@@ -142,6 +143,7 @@ namespace com.norvano.dw.Application.BusinessObjects.Util
 		/// <returns>The file content</returns>
 		public static String readFile(String a_strFolderPath, String a_strFileName)
 		{
+			StreamReader objSr = null;
 			try
 			{
 				String strPath;
@@ -153,7 +155,7 @@ namespace com.norvano.dw.Application.BusinessObjects.Util
 				else
 					strPath = a_strFolderPath + Path.DirectorySeparatorChar + a_strFileName;
 
-				StreamReader objSr = File.OpenText(strPath);
+				objSr = File.OpenText(strPath);
 				String strFileContent = objSr.ReadToEnd();
 				objSr.Close();
 
@@ -161,6 +163,8 @@ namespace com.norvano.dw.Application.BusinessObjects.Util
 			} catch(Exception excep)
 			{
 				throw excep;
+			} finally {
+				if (objSr != null) objSr.Close();
 			}
 		}
 		public static void deleteFile(String a_strFolderPath, String a_strFileName)
@@ -187,7 +191,7 @@ namespace com.norvano.dw.Application.BusinessObjects.Util
 			try
 			{
 				Process p = new Process();
-                a_strExecutablePath = String.Format(a_strExecutablePath, new object[0]);
+                a_strExecutablePath = String.Format("{0}", a_strExecutablePath);
 				p.StartInfo.WorkingDirectory = a_strExecutablePath;
 				p.EnableRaisingEvents = false;
 				p.StartInfo.FileName = a_strExecutableName;

@@ -76,6 +76,7 @@ namespace ReportGeneration.ER
             string password = "";
             try
             {
+                txtWriter = System.IO.TextWriter.Null;
                 strProductPath = System.Reflection.Assembly.GetExecutingAssembly().Location;
                 int intIndex = strProductPath.LastIndexOf(Path.DirectorySeparatorChar);
                 strProductPath = strProductPath.Substring(0, intIndex);
@@ -615,6 +616,7 @@ namespace ReportGeneration.ER
             }
             catch (System.Exception exp)
             {
+                if (myclient != null) myclient.Close();
                 txtWriter.WriteLine("Exception   :  {0}       : [ERROR]         : {1} : {2}", "GeneratePDFReport", DateTime.Now.ToString("dd/MM/yyyy hh:mm:ss:tt"), exp.Message);
                 throw exp;
             }
@@ -909,6 +911,7 @@ namespace ReportGeneration.ER
             }
             catch (Exception exp)
             {
+                if (myclient != null) myclient.Close();
                 txtWriter.WriteLine("Exception       :  {0}     : [ERROR]         : {1} : {2}", "GenerateXmlDSReport", DateTime.Now.ToString("dd/MM/yyyy hh:mm:ss:tt"), exp.Message);
                 throw exp;
             }
@@ -930,11 +933,12 @@ namespace ReportGeneration.ER
         public string getHeapForPort(string strMachineName, string a_strPortNumber)
         {
             string data_value = "10000";
+            TcpClient myclient = null;
             try
             {
                 txtWriter.WriteLine("Info        :  {0}          : [C_STR_START]         : {1} : {2}", "getHeapForPort", DateTime.Now.ToString("dd/MM/yyyy hh:mm:ss:tt"), C_STR_START);
 
-                TcpClient myclient = new TcpClient(strMachineName, int.Parse(a_strPortNumber));
+                myclient = new TcpClient(strMachineName, int.Parse(a_strPortNumber));
                 NetworkStream networkStream = myclient.GetStream();
                 networkStream.ReadTimeout = 9020;
 
@@ -962,6 +966,7 @@ namespace ReportGeneration.ER
             }
             catch (System.Exception exp)
             {
+                if (myclient != null) myclient.Close();
                 txtWriter.WriteLine("Exception       :  {0}          : [ERROR]         : {1} : {2}", "getHeapForPort", DateTime.Now.ToString("dd/MM/yyyy hh:mm:ss:tt"), exp.Message);
                 throw exp;
             }
@@ -1437,6 +1442,7 @@ namespace ReportGeneration.ER
                 datasetRuntimeDsNew = null;
                 oleAdapterRunTimeDsNew = null;
                 odbCmdRuntimeDsNew = null;
+                if (docConnection != null) docConnection.Close();
             }
 
         }
@@ -1593,6 +1599,8 @@ namespace ReportGeneration.ER
             }
             finally
             {
+                if (textReader != null) textReader.Close();
+                if (reader != null) reader.Close();
                 textReader = null;
                 schemaCollection = null;
                 reader = null;
